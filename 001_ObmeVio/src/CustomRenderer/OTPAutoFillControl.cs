@@ -1,0 +1,16 @@
+/*
+ * Empty Entry subclasses; they add nothing but distinct types.
+ */
+using Xamarin.Forms;
+
+namespace ObmeVio.CustomRenderer
+{
+    public class OTPAutoFillControl : Entry
+    {
+       
+    }
+    public class otppassword : Entry
+    {
+
+    }
+}
