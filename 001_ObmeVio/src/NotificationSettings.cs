@@ -289,7 +289,7 @@ namespace ObmeVio
         /// </summary>
         private async void notification(string title, string message)
         {
-
+            Plugin.LocalNotifications.CrossLocalNotifications.Current.Show(title, message);
         }
     }
 }

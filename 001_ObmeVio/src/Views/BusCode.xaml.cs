@@ -138,7 +138,7 @@ namespace ObmeVio.Views
             if (LocalizationExtension.Ci.Name.Equals("ar-EG"))
             {
                 localizeImage.FadeTo(0, 250);
-                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.enLocal.png", null);
+                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.enLocal.png", typeof(BusCode));
                 ((StackLayout)localizeImage.Parent).HorizontalOptions = LayoutOptions.Start;
                 localizeImage.FadeTo(1, 250);
 
@@ -147,7 +147,7 @@ namespace ObmeVio.Views
             else
             {
                 localizeImage.FadeTo(0, 250);
-                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.arLocal.png", null);
+                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.arLocal.png", typeof(BusCode));
                 ((StackLayout)localizeImage.Parent).HorizontalOptions = LayoutOptions.End;
                 localizeImage.FadeTo(1, 250);
             }

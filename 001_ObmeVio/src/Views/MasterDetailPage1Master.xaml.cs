@@ -65,10 +65,10 @@ namespace ObmeVio.Views
             // uses 99 with no target type.
             a = new ObservableCollection<MasterDetailPage1MenuItem>(new[]
             {
-                new MasterDetailPage1MenuItem {Id = 0, Title = App.resmgr.GetString("Home",LocalizationExtension.Ci), TargetType=typeof(ObmeVio.StudentList), Icon_Image = ImageSource.FromResource("ObmeVio.Images.home_icon.png") },
-                new MasterDetailPage1MenuItem {Id = 1, Title = App.resmgr.GetString("Profile",LocalizationExtension.Ci), TargetType=typeof(ObmeVio.Profile_Details), Icon_Image = ImageSource.FromResource("ObmeVio.Images.profile_icon.png") },
-                new MasterDetailPage1MenuItem {Id = 3, Title = App.resmgr.GetString("Settings",LocalizationExtension.Ci), TargetType=typeof(ObmeVio.NotificationSettingsPage), Icon_Image = ImageSource.FromResource("ObmeVio.Images.settings_icon.png") },
-                new MasterDetailPage1MenuItem {Id = 4, Title = App.resmgr.GetString("AboutSchool",LocalizationExtension.Ci), TargetType=typeof(ObmeVio.School_Info), Icon_Image = ImageSource.FromResource("ObmeVio.Images.aboutSchool_icon.png") },
+                new MasterDetailPage1MenuItem {Id = 0, Title = App.resmgr.GetString("Home",LocalizationExtension.Ci), TargetType=typeof(StudentList), Icon_Image = ImageSource.FromResource("ObmeVio.Images.home_icon.png") },
+                new MasterDetailPage1MenuItem {Id = 1, Title = App.resmgr.GetString("Profile",LocalizationExtension.Ci), TargetType=typeof(Profile_Details), Icon_Image = ImageSource.FromResource("ObmeVio.Images.profile_icon.png") },
+                new MasterDetailPage1MenuItem {Id = 3, Title = App.resmgr.GetString("Settings",LocalizationExtension.Ci), TargetType=typeof(NotificationSettingsPage), Icon_Image = ImageSource.FromResource("ObmeVio.Images.settings_icon.png") },
+                new MasterDetailPage1MenuItem {Id = 4, Title = App.resmgr.GetString("AboutSchool",LocalizationExtension.Ci), TargetType=typeof(School_Info), Icon_Image = ImageSource.FromResource("ObmeVio.Images.aboutSchool_icon.png") },
                 new MasterDetailPage1MenuItem {Id = 99, Title = App.resmgr.GetString("PP",LocalizationExtension.Ci), TargetType=null, Icon_Image = ImageSource.FromResource("ObmeVio.Images.policy.png") },
                 new MasterDetailPage1MenuItem {Id = 5, Title = App.resmgr.GetString("ContactUs",LocalizationExtension.Ci), Icon_Image = ImageSource.FromResource("ObmeVio.Images.contactUs_icon.png") }
             });

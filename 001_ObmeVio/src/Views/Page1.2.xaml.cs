@@ -70,14 +70,14 @@ namespace ObmeVio.Views
             if (LocalizationExtension.Ci.Name.Equals("ar-EG"))
             {
                 localizeImage.FadeTo(0);
-                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.enLocal.png", null);
+                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.enLocal.png", typeof(Page1));
                 ((StackLayout)localizeImage.Parent).HorizontalOptions = LayoutOptions.Start;
                 localizeImage.FadeTo(1);
             }
             else
             {
                 localizeImage.FadeTo(0);
-                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.arLocal.png", null);
+                localizeImage.Source = ImageSource.FromResource("ObmeVio.Images.arLocal.png", typeof(Page1));
                 ((StackLayout)localizeImage.Parent).HorizontalOptions = LayoutOptions.End;
                 localizeImage.FadeTo(1);
             }

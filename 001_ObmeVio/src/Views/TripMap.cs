@@ -15,10 +15,7 @@ using Plugin.LocalNotifications;
 
 using Application = Xamarin.Forms.Application;
 
-using ObmeVio.Data;
 using ObmeVio.Services;
-using ObmeVio.Actions;
-using ObmeVio.Resources;
 using ObmeVio.Models;
 using ObmeVio.Views;
 

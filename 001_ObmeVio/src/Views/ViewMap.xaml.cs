@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using ObmeVio.Models;
 using System.Net.Http;
-using ObmeVio.ViewModels;
 using Newtonsoft.Json;
 using System.Linq;
 

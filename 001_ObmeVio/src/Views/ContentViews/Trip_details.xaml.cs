@@ -1,6 +1,5 @@
 using ObmeVio.Extensions;
 using ObmeVio.Models;
-using ObmeVio.Options;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
