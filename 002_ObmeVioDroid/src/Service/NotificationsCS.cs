@@ -21,7 +21,7 @@ namespace ObmeVio.Droid.Service
 
             // SetDefaults(0) below clears default sound, vibration and lights, so this URI is the
             // only sound set on the builder.
-            var uri = Android.Net.Uri.Parse("android.resource://" + Application.Context.PackageName + "/" + Resource.Raw.LI);
+            var uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + Resource.Raw.LI);
 
             var intent = new Intent(Android.App.Application.Context, typeof(MainActivity));
             // With OneShot, the pending intent can fire only once.
