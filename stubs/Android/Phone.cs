@@ -105,6 +105,15 @@ namespace StandIn
 
         public static void Run(Action action) => Run(() => { action(); return 0; });
 
+        /// <summary>Stores a value in the app's Properties file before the app starts.</summary>
+        public static void StoreProperty(string key, object value)
+        {
+            var file = new PropertiesFile();
+            var properties = file.DeserializePropertiesAsync().Result;
+            properties[key] = value;
+            file.SerializePropertiesAsync(properties);
+        }
+
         internal static void InitForms()
         {
             Device.PlatformServices = new Platform();
