@@ -52,6 +52,7 @@ namespace ObmeVio.Views
                 {
                     AndroidEvent(message);
                 }
+                GlobalEvents.OnSMSReceived += GlobalEvents_OnSMSReceived;
             }
         }
 
@@ -237,6 +238,7 @@ namespace ObmeVio.Views
                         Application.Current.Properties["Password"] = TXT_Password.Text;
 
                         Application.Current.Properties["SchoolID"] = LRes.tkvsbt011000;
+                        Application.Current.Properties["StudentID"] = LRes.tkvsbt011001;
                         Application.Current.Properties["tkvsbt011039"] = LRes.tkvsbt011039;
                         Application.Current.Properties["tkvsbt011040"] = LRes.tkvsbt011040;
                         Application.Current.Properties["tkvsbt011043"] = LRes.tkvsbt011043;

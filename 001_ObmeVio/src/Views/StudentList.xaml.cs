@@ -350,7 +350,7 @@ namespace ObmeVio.Views
         }
           
         /// <summary>
-        /// Expects a non-null list, since it is both shown and walked to register the device token.
+        /// Shows the list (null reloads it) and registers the device token for each child it holds.
         /// </summary>
         public async void Refresh(List<Student> studentsList)
         {
@@ -360,7 +360,7 @@ namespace ObmeVio.Views
 
             popupIsOpen = false;
 
-            foreach (Student student in studentsList)
+            foreach (Student student in studentsList ?? new List<Student>())
             {
                 // Registers the stored device id, push token and OS value for each child, one
                 // after another.

@@ -235,6 +235,7 @@ namespace ObmeVio.Views
                 customMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)), Distance.FromMeters(300)));
 
 
+                customMap.busOnRoadIndex = busOnRoadIndex(lstDecodedPoints.ToArray(), new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)));
                 main.Children.Add(customMap);
 
                 UpdateTripTimeInfo(TripData.LastLat, TripData.lastLong);
