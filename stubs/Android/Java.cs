@@ -29,7 +29,7 @@ namespace Java.Lang
         public Class Class => new Class(GetType());
 
         /// <summary>Values written through JNIEnv.SetField, by field name.</summary>
-        internal Dictionary<string, object> Fields { get; } = new Dictionary<string, object>();
+        public Dictionary<string, object> Fields { get; } = new Dictionary<string, object>();
 
         internal static Object FromHandle(IntPtr handle)
         {

@@ -31,7 +31,7 @@ namespace StandIn
         public Dictionary<VisualElement, IVisualElementRenderer> Renderers { get; } = new Dictionary<VisualElement, IVisualElementRenderer>();
 
         /// <summary>The pages on screen, the top one first: popups, then the pages shown last.</summary>
-        public IEnumerable<Page> VisiblePages => PopupNavigation.Instance.PopupStack.Reverse().Cast<Page>().Concat(Enumerable.Reverse(visible).Where(p => !(p is NavigationPage || p is MasterDetailPage)));
+        public IEnumerable<Page> VisiblePages => PopupNavigation.Instance.PopupStack.Reverse().Cast<Page>().Concat(Enumerable.Reverse(visible));
 
         public void Show(XApplication application)
         {
@@ -201,7 +201,7 @@ namespace StandIn
         {
             switch (view)
             {
-                case Label label: return label.Text;
+                case Label label: return IsIcon(label.Text) ? null : label.Text;
                 case Entry entry: return entry.Text ?? "";
                 case Button button: return button.Text;
                 case ListView list: return "[" + string.Join(" | ", Rows(list)) + "]";
@@ -211,6 +211,9 @@ namespace StandIn
             }
         }
 
+        /// <summary>An icon font's glyph (private use area), which shows no text.</summary>
+        static bool IsIcon(string text) => !string.IsNullOrEmpty(text) && text.All(c => c >= '\uE000' && c <= '\uF8FF');
+
         /// <summary>The text of each row of a list, as its cells show it.</summary>
         public static IEnumerable<string> Rows(ListView list)
         {
@@ -219,7 +222,7 @@ namespace StandIn
             {
                 var cell = list.TemplatedItems[i];
                 var view = (cell as ViewCell)?.View;
-                yield return view == null ? (cell as TextCell)?.Text : string.Join(" ", new[] { view }.Concat(view.Descendants()).OfType<Label>().Where(l => l.IsVisible && !string.IsNullOrEmpty(l.Text)).Select(l => l.Text));
+                yield return view == null ? (cell as TextCell)?.Text : string.Join(" ", new[] { view }.Concat(view.Descendants()).OfType<Label>().Where(l => l.IsVisible && !string.IsNullOrEmpty(l.Text) && !IsIcon(l.Text)).Select(l => l.Text));
             }
         }
     }
