@@ -89,10 +89,17 @@ namespace Server
                 answer = JsonConvert.SerializeObject(e.Message);
             }
             var bytes = Encoding.UTF8.GetBytes(answer);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json; charset=utf-8";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json; charset=utf-8";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception)
+            {
+                // The caller went away, or the service was stopped meanwhile.
+            }
         }
 
         string Answer(string operation, JObject body)
