@@ -5,7 +5,8 @@
  *   tap NAME | type NAME TEXT | row NAME INDEX | back | sms FROM TEXT | wait SECONDS
  * NAME is an x:Name, a shown text, or the name of the handler a view calls. Options (or the
  * environment): --account (OBMEVIO_GOOGLE_ACCOUNT), --data (OBMEVIO_DATA), --relay
- * (OBMEVIO_PUSH_RELAY), --service (OBMEVIO_SERVICE_URL, stored as the app's "ServiceURL").
+ * (OBMEVIO_PUSH_RELAY), --service (OBMEVIO_SERVICE_URL, default the replacement service on
+ * 127.0.0.1:8085; stored as the app's "ServiceURL" before the app starts).
  */
 using System;
 using System.Threading;
@@ -17,7 +18,7 @@ namespace Device
     {
         public static void Main(string[] args)
         {
-            string service = Environment.GetEnvironmentVariable("OBMEVIO_SERVICE_URL");
+            string service = Environment.GetEnvironmentVariable("OBMEVIO_SERVICE_URL") ?? "http://127.0.0.1:8085/Service1.svc/";
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -28,8 +29,7 @@ namespace Device
                     case "--service": service = args[i + 1]; break;
                 }
             }
-            if (!string.IsNullOrEmpty(service))
-                Phone.StoreProperty("ServiceURL", service);
+            Phone.StoreProperty("ServiceURL", service);
 
             Phone.Start(typeof(ObmeVio.Droid.MainActivity));
             string line;
