@@ -138,6 +138,7 @@ namespace ObmeVio.Tests
             Phone.Stop();
             Server.Stop();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+            Assert.DoesNotContain(Lines, l => l.StartsWith("[crash]"));
         }
 
         sealed class Recorder : TextWriter

@@ -122,7 +122,6 @@ namespace ObmeVio.Tests
                 session.Line("[alert] Alert | Invalid student code or password. | OK");
                 session.Line("[popup] StudentCodePopup closed");
                 session.Shows("Youssef Omar Grade 3 On Bus | Salma Omar Grade 1 At Home");
-                Assert.DoesNotContain(session.Lines, l => l.StartsWith("[crash]"));
             }
         }
 
