@@ -98,9 +98,6 @@ namespace Android.Gms.Maps
             Phone.Print("map", "line " + new Android.Graphics.Color(line.Color) + " through " + line.Points.Count + " points");
             return line;
         }
-
-        /// <summary>A tap on a marker's info window, as the user makes it.</summary>
-        public void ClickInfoWindow(Marker marker) => InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
     }
 }
 
