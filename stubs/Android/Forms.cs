@@ -27,13 +27,7 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
-        public static void Init(Context activity, Bundle bundle)
-        {
-            Phone.InitForms();
-            IsInitialized = true;
-        }
+        public static void Init(Context activity, Bundle bundle) => Phone.InitForms();
     }
 }
 
@@ -41,8 +35,8 @@ namespace Xamarin
 {
     public static class FormsMaps
     {
-        public static bool IsInitialized { get; private set; }
-        public static void Init(Context activity, Bundle bundle) => IsInitialized = true;
+        /// <summary>The maps need nothing more on the stand-in.</summary>
+        public static void Init(Context activity, Bundle bundle) { }
     }
 }
 

@@ -82,13 +82,14 @@ namespace ObmeVio.Tests
             Until(() => User.Find<ListView>("studentListView").ItemsSource?.Cast<object>().Any() == true);
         }
 
-        /// <summary>Links another child to the account, as the add-student popup does.</summary>
+        /// <summary>Posts to the service as the app does and gives its answer.</summary>
         public string Post(string operation, object body)
         {
             var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
             return new HttpClient().PostAsync(Server.ServiceUrl + operation, content).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Links another child to the account, as the add-student popup does.</summary>
         public void Link(string code, string password) => Post("AddNewStudent", new { BusCode = code, Password = password, AccountEmail = Account });
 
         public object Property(string key) => Phone.Run(() => Xamarin.Forms.Application.Current.Properties.TryGetValue(key, out var v) ? v : null);
