@@ -70,7 +70,10 @@ namespace ObmeVio.Tests
             Start();
         }
 
-        /// <summary>Logs in on the bus-code page and waits for the student list.</summary>
+        /// <summary>
+        /// Logs in on the bus-code page (the done key on the password sends it) and waits for the
+        /// student list.
+        /// </summary>
         public void LogIn(string code = "NV1001", string password = "4821")
         {
             var welcome = Shown<Welcome>();
@@ -78,7 +81,6 @@ namespace ObmeVio.Tests
             Shown<BusCode>();
             User.Type("TXT_BusCode", code);
             User.Type("TXT_Password", password);
-            User.Tap("Img_loginBtn");
             Until(() => User.Find<ListView>("studentListView").ItemsSource?.Cast<object>().Any() == true);
         }
 
