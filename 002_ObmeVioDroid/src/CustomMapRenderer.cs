@@ -243,9 +243,9 @@ namespace ObmeVio.Droid
                 var polylineOptions = new PolylineOptions();
                 polylineOptions.InvokeColor(Android.Graphics.Color.Green);
                 // For example, with busOnRoadIndex 2, busIndex is 3: the green line covers points
-                // 0 to 3, and the blue line starts at point 3, so the two meet. Indexing requires
-                // busOnRoadIndex to be at most Count - 2.
-                int busIndex = busOnRoadIndex + 1;
+                // 0 to 3, and the blue line starts at point 3, so the two meet. busIndex stops at
+                // the last point, so a bus that has reached it draws the whole route green.
+                int busIndex = System.Math.Min(busOnRoadIndex + 1, routeCoordinates.Count - 1);
                 for (var i = 0; i <= busIndex; i++)
                 {
                     polylineOptions.Add(new LatLng(routeCoordinates[i].Latitude, routeCoordinates[i].Longitude));

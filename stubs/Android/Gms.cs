@@ -1,9 +1,10 @@
 /*
  * Stand-in for Google Play services, Google Maps for Android and Firebase (part of stubs/Android,
  * the phone stand-in). Play services are available. A GoogleMap keeps the markers and lines it is
- * given and prints them. Firebase gives the phone a token, runs the app's instance-id service,
- * records topics, and hands the messages that the push relay holds for the token or its topics to
- * the app's messaging service.
+ * given and prints them; a tap on a marker shows the info window its adapter gives, printed from
+ * the window's text views, and a tap on that window raises InfoWindowClick. Firebase gives the
+ * phone a token, runs the app's instance-id service, records topics, and hands the messages that
+ * the push relay holds for the token or its topics to the app's messaging service.
  */
 using System;
 using System.Collections.Generic;
@@ -43,7 +44,8 @@ namespace Android.Gms.Maps
         /// <summary>The map is ready on the next turn of the main loop.</summary>
         public void GetMapAsync(IOnMapReadyCallback callback) => Phone.Post(() => callback.OnMapReady(Map));
 
-        internal GoogleMap Map { get; } = new GoogleMap();
+        /// <summary>The map this view shows, for the user's taps.</summary>
+        public GoogleMap Map { get; } = new GoogleMap();
     }
 
     public class UiSettings : Java.Lang.Object
@@ -97,6 +99,31 @@ namespace Android.Gms.Maps
             Polylines.Add(line);
             Phone.Print("map", "line " + new Android.Graphics.Color(line.Color) + " through " + line.Points.Count + " points");
             return line;
+        }
+
+        /// <summary>The marker whose info window is shown, if any.</summary>
+        internal Marker InfoWindowMarker { get; set; }
+
+        /// <summary>
+        /// A tap on the marker, as the user makes it: shows the adapter's window, else its contents,
+        /// else the marker's title and snippet, and prints the texts the window shows.
+        /// </summary>
+        public void TapMarker(Marker marker)
+        {
+            var view = InfoWindowAdapter?.GetInfoWindow(marker) ?? InfoWindowAdapter?.GetInfoContents(marker);
+            InfoWindowMarker = marker;
+            Phone.Print("info", string.Join(" | ", view == null ? new[] { marker.Title, marker.Snippet } : Texts(view)));
+        }
+
+        static IEnumerable<string> Texts(Android.Views.View view) =>
+            new[] { (view as Android.Widget.TextView)?.Text }.Where(t => t != null).Concat(view.Children.SelectMany(Texts));
+
+        /// <summary>A tap on the info window that is shown.</summary>
+        public void TapInfoWindow()
+        {
+            var marker = InfoWindowMarker ?? throw new InvalidOperationException("No info window is shown.");
+            Phone.Print("map", "info window of '" + marker.Title + "' tapped");
+            InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
         }
     }
 }
@@ -153,7 +180,12 @@ namespace Android.Gms.Maps.Model
         public string Title { get; }
         public string Snippet { get; }
 
-        public void Remove() => map.Markers.Remove(this);
+        public void Remove()
+        {
+            map.Markers.Remove(this);
+            if (map.InfoWindowMarker == this)
+                map.InfoWindowMarker = null;
+        }
     }
 
     public class Cap : Java.Lang.Object { }

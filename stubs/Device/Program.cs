@@ -2,7 +2,7 @@
  * The example that does the phone's part (stubs/Device): boots the phone stand-in, creates
  * MainActivity and calls OnCreate, then takes the user's actions from stdin, one a line, until it
  * ends:
- *   tap NAME | type NAME TEXT | row NAME INDEX | back | sms FROM TEXT | wait SECONDS
+ *   tap NAME | type NAME TEXT | row NAME INDEX | marker TITLE | info | back | sms FROM TEXT | wait SECONDS
  * NAME is an x:Name, a shown text, or the name of the handler a view calls. Options (or the
  * environment): --account (OBMEVIO_GOOGLE_ACCOUNT), --data (OBMEVIO_DATA), --relay
  * (OBMEVIO_PUSH_RELAY), --service (OBMEVIO_SERVICE_URL, default the replacement service on
@@ -46,13 +46,15 @@ namespace Device
                         case "tap": User.Tap(Rest(words, 1)); break;
                         case "type": User.Type(words[1], words.Length > 2 ? words[2] : ""); break;
                         case "row": User.Row(words[1], int.Parse(words[2])); break;
+                        case "marker": User.Marker(Rest(words, 1)); break;
+                        case "info": User.InfoWindow(); break;
                         case "back": User.Back(); break;
                         case "sms": Sms(line.Trim().Substring(3).Trim()); break;
                         case "wait":
                             Thread.Sleep(TimeSpan.FromSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)));
                             Phone.Print("screen", User.Screen());
                             break;
-                        default: Console.WriteLine("? tap NAME | type NAME TEXT | row NAME INDEX | back | sms FROM TEXT | wait SECONDS"); break;
+                        default: Console.WriteLine("? tap NAME | type NAME TEXT | row NAME INDEX | marker TITLE | info | back | sms FROM TEXT | wait SECONDS"); break;
                     }
                 }
                 catch (Exception e)

@@ -1,7 +1,8 @@
 /*
  * The user's hand on the phone stand-in (part of stubs/Device): finds a view on screen by its
  * x:Name, its text, or the name of the handler it calls, and taps it, types into it, taps a row
- * of a list, or presses the back button. Each action runs on the phone's main loop.
+ * of a list, taps a marker or its info window on the map shown, or presses the back button. Each
+ * action runs on the phone's main loop.
  */
 using System;
 using System.Collections.Generic;
@@ -87,6 +88,21 @@ namespace Device
             var list = Find<ListView>(name);
             Phone.Run(() => list.NotifyRowTapped(index, list.TemplatedItems[index]));
         }
+
+        /// <summary>Taps the marker with that title on the map shown.</summary>
+        public static void Marker(string title) => Phone.Run(() =>
+        {
+            var map = ShownMap();
+            map.TapMarker(map.Markers.FirstOrDefault(m => m.Title == title) ?? throw new InvalidOperationException("No marker '" + title + "' is on the map."));
+        });
+
+        /// <summary>Taps the info window shown on the map shown.</summary>
+        public static void InfoWindow() => Phone.Run(() => ShownMap().TapInfoWindow());
+
+        static Android.Gms.Maps.GoogleMap ShownMap() =>
+            Phone.Window.VisiblePages.SelectMany(p => p.Descendants()).OfType<Xamarin.Forms.Maps.Map>()
+                .Select(m => Phone.Window.Renderers.TryGetValue(m, out var r) ? (r as Xamarin.Forms.Maps.Android.MapRenderer)?.Control?.Map : null)
+                .FirstOrDefault(m => m != null) ?? throw new InvalidOperationException("No map is on the screen.");
 
         public static void Back() => Phone.Run(() => Phone.Activity.OnBackPressed());
 

@@ -20,12 +20,18 @@ namespace ObmeVio.Tests
             using (var session = new Session(loggedIn: true))
             {
                 User.Row("studentListView", 0);
-                session.Shown<TripMap>();
+                var page = session.Shown<TripMap>();
                 session.Line("[map] marker 'Youssef Omar' at 29.97,31.25 icon location_navigate");
                 session.Line("[map] marker 'Nile Valley School' at 29.9602,31.2569 icon Bus_stop");
                 session.Line("[map] marker 'Maadi Morning A' at 29.9742,31.2468 icon bus");
                 session.Line("[map] line green through 3 points");
                 session.Line("[map] line blue through 6 points");
+
+                Phone.Run(() => page.Descendants().OfType<CustomMap>().Single().CustomPins[1].Url = "https://school.example/");
+                User.Marker("Nile Valley School");
+                session.Line("[info] Nile Valley School | 12 Corniche El Nil, Maadi");
+                User.InfoWindow();
+                session.Line("[open] https://school.example/");
                 session.Shows("LBL_EstDuration='2 mins' LBL_EstDistance='0.6 km' LBL_Location='Victoria Square' LBL_BusNum='B-12' LBL_Supervisor='Samir Adel'");
 
                 session.Line("[map] marker 'Maadi Morning A' at 29.97,31.25 icon bus", 15);
@@ -38,6 +44,24 @@ namespace ObmeVio.Tests
                 session.Line("[alert] My child is absent today. | If your child is not going to school today please press OK | Ok / Cancel");
                 session.Until(() => User.Screen().StartsWith("StudentList"));
                 session.Until(() => session.Post("GetStudentTrip", new { SchoolID = "1", StudentID = "101" }).Contains("\"Riding_status\":0"));
+            }
+        }
+
+        [Fact]
+        public void BothMapsDrawTheWholeRouteGreenOnceTheBusReachesTheLastPoint()
+        {
+            using (var session = new Session(loggedIn: true, world: w => w["Courses"][0]["BusAt"] = 7))
+            {
+                var student = Phone.Run(() => ((List<Student>)User.Find<ListView>("studentListView").ItemsSource)[0]);
+                User.Row("studentListView", 0);
+                session.Shown<TripMap>();
+                session.Line("[map] line green through 8 points");
+                session.Line("[map] line blue through 1 points");
+
+                var trip = Phone.Run(() => new TripData()).GetStudentCourse("1", "101").Result;
+                Phone.Run(() => App.StudentListPage.Navigation.PushAsync(new ViewMap(trip, student)));
+                session.Shown<ViewMap>();
+                session.Until(() => session.Lines.Count(l => l == "[map] line green through 8 points") == 2);
             }
         }
 
