@@ -36,6 +36,9 @@ namespace ObmeVio.Tests
 
                 session.Line("[map] marker 'Maadi Morning A' at 29.97,31.25 icon bus", 15);
                 session.Shows("LBL_Location='Road 9, Maadi'");
+                session.Line("[map] marker 'Maadi Morning A' at 29.9668,31.2521 icon bus", 15);
+                User.Marker("Maadi Morning A");
+                session.Line("[info] Maadi Morning A");
 
                 User.Tap("SupervisorDialer_func");
                 session.Line("[open] tel:01099887766");

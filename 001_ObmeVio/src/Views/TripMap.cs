@@ -166,6 +166,7 @@ namespace ObmeVio.Views
                     };
 
                     customMap.Pins.Add(BusBinPin);
+                    customMap.CustomPins[2] = BusBinPin;
 
                     UpdateTripTimeInfo(objTripCurrentData.LastLat, objTripCurrentData.lastLong);
                 }

@@ -319,6 +319,7 @@ namespace ObmeVio.Views
                     };
 
                     customMap.Pins.Add(CoursePin);
+                    customMap.CustomPins[2] = CoursePin;
 
 
 
