@@ -48,23 +48,23 @@ namespace ObmeVio
 
         /// <summary>
         /// The posted JSON has property names like tkvsbt011039, because the properties are
-        /// serialized under their own names. The server reply is parsed as dynamic, and it only
-        /// reaches the caller as a string if it parses to a JSON string value. A network failure
-        /// returns the exception message in place of a result.
+        /// serialized under their own names. The server reply is parsed as dynamic and reaches the
+        /// caller as its text: a JSON string's value, or any other JSON as written. A network
+        /// failure returns the exception message in place of a result.
         /// </summary>
         public async Task<string> saveNotficationSettings(NotificationSettings notificationSettings)
         {
             string serviceURL = Application.Current.Properties["ServiceURL"].ToString();
             HttpContent content = new StringContent(JsonConvert.SerializeObject(notificationSettings));
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
-            // A new HttpClient is created on every save and is never disposed.
-            HttpClient httpClient = new HttpClient();
+            // A new HttpClient is created on every save and disposed when the save ends.
+            using HttpClient httpClient = new HttpClient();
             try
             {
                 HttpResponseMessage response = await httpClient.PostAsync(serviceURL + "saveNotficationSettings", content);
                 string result = await response.Content.ReadAsStringAsync();
                 dynamic p = JsonConvert.DeserializeObject(result);
-                return p;
+                return p?.ToString();
             }
             catch (Exception e) { return e.Message; }
         }
@@ -91,10 +91,10 @@ namespace ObmeVio
                 // is false and nothing is sent.
                 if (Application.Current.Properties["tkvsbt011039"].Equals(true) && timeInSecond != "" && timeInMin <= student.tkvsbt011040)
                 {
-                    // The key joins the prefix, course ID, today's date as "dddMMMyyyy" and
+                    // The key joins the prefix, course ID, today's date as "ddMMMyyyy" and
                     // tkvsbt011001, so each child gets at most one such alert per course per day.
                     // The day changes at local midnight.
-                    string pickedUpNotifKey = "PickupNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    string pickedUpNotifKey = "PickupNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     // The flag is stored as the string "true", so the check compares ToString()
                     // output rather than a bool. Any other stored value lets the alert fire again.
                     if (!Application.Current.Properties.ContainsKey(pickedUpNotifKey) || (Application.Current.Properties.ContainsKey(pickedUpNotifKey) && Application.Current.Properties[pickedUpNotifKey].ToString() != "true"))
@@ -107,12 +107,11 @@ namespace ObmeVio
                     }
                 }
 
-                // Fires once the bus is within 1 truncated minute, meaning under 120 seconds. It
-                // shares the "PickupedNotificationCode" key with pickedUpNotification, so
-                // whichever runs first on a given day suppresses the other.
+                // Fires once the bus is within 1 truncated minute, meaning under 120 seconds. Its
+                // key is its own, so it and pickedUpNotification's message each come once a day.
                 if (Application.Current.Properties["tkvsbt011053"].Equals(true) && timeInSecond != "" && timeInMin <= 1)
                 {
-                    string pickedUpNotifKey = "PickupedNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    string pickedUpNotifKey = "PickupArrivalNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     if (!Application.Current.Properties.ContainsKey(pickedUpNotifKey) || (Application.Current.Properties.ContainsKey(pickedUpNotifKey) && Application.Current.Properties[pickedUpNotifKey].ToString() != "true"))
                     {
                         notification(trip.CourseName, " Dear Parent , " + student.tkvsbt011002 + "'s bus has just arrived.");
@@ -126,9 +125,8 @@ namespace ObmeVio
             catch { }
         }
         /// <summary>
-        /// Does not check distance. It marks the shared "PickupedNotificationCode" key as sent, so
-        /// once it runs, the arrival alert in pickUpNotification stays silent for the rest of that
-        /// day.
+        /// Does not check distance. It marks its "PickupedNotificationCode" key as sent, so it
+        /// comes once per course per day.
         /// </summary>
         public async void pickedUpNotification(TripData trip, Student student)
         {
@@ -136,7 +134,7 @@ namespace ObmeVio
             {
                 if (Application.Current.Properties["tkvsbt011053"].Equals(true))
                 {
-                    string pickedUpNotifKey = "PickupedNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    string pickedUpNotifKey = "PickupedNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     if (!Application.Current.Properties.ContainsKey(pickedUpNotifKey) || (Application.Current.Properties.ContainsKey(pickedUpNotifKey) && Application.Current.Properties[pickedUpNotifKey].ToString() != "true"))
                     {
                         notification(trip.CourseName, " Dear Parent , your Child " + student.tkvsbt011002 + " has boarded the bus.");
@@ -162,7 +160,7 @@ namespace ObmeVio
                 // student's own tkvsbt011051 minute threshold.
                 if (Application.Current.Properties["tkvsbt011049"].Equals(true) && timeInSecond != "" && timeInMin <= student.tkvsbt011051)
                 {
-                    string DroppedNotifKeys = "DropNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    string DroppedNotifKeys = "DropNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     if (!Application.Current.Properties.ContainsKey(DroppedNotifKeys) || (Application.Current.Properties.ContainsKey(DroppedNotifKeys) && Application.Current.Properties[DroppedNotifKeys].ToString() != "true"))
                     {
                         notification(trip.CourseName, "Dear Parent, Bus is approching to drop " + student.tkvsbt011002 + " in " + timeInMin + " Min.");
@@ -172,12 +170,11 @@ namespace ObmeVio
                         DependencyService.Get<INotificationsCS>().sendNotification("Safe Bus", message);
                     }
                 }
-                // Within 2 truncated minutes, meaning under 180 seconds. It shares the
-                // "DropedNotificationCode" key with dropedNotification, so only the first of the
-                // two runs each day.
+                // Within 2 truncated minutes, meaning under 180 seconds. Its key is its own, so
+                // it and dropedNotification's message each come once a day.
                 if (Application.Current.Properties["tkvsbt011054"].Equals(true) && timeInSecond != "" && timeInMin <= 2)
                 {
-                    string DroppedNotifKeys = "DropedNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    string DroppedNotifKeys = "DropArrivalNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     if (!Application.Current.Properties.ContainsKey(DroppedNotifKeys) || (Application.Current.Properties.ContainsKey(DroppedNotifKeys) && Application.Current.Properties[DroppedNotifKeys].ToString() != "true"))
                     {
                         notification(trip.CourseName, " Dear Parent, " + student.tkvsbt011002 + "'s bus has just arrived.");
@@ -207,7 +204,7 @@ namespace ObmeVio
 
                     if (timeInSecond != "" && timeInMin <= 2)
                     {
-                        string DroppedNotifKeys = "DropedNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                        string DroppedNotifKeys = "DropedNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                         if (!Application.Current.Properties.ContainsKey(DroppedNotifKeys) || (Application.Current.Properties.ContainsKey(DroppedNotifKeys) && Application.Current.Properties[DroppedNotifKeys].ToString() != "true"))
                         {
                             notification(trip.CourseName, " Dear Parent, your child " + student.tkvsbt011002 + " off-boarded from Bus at Home.");
@@ -226,15 +223,15 @@ namespace ObmeVio
                 if (Application.Current.Properties["tkvsbt011048"].Equals(true))
                 {
                     // The "startMorningTripNotification" prefix keeps this separate from the
-                    // afternoon key. Both send the same leaving-school text.
-                    string startMorningKey = "startMorningTripNotification" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    // afternoon key. The morning trip heads to the school.
+                    string startMorningKey = "startMorningTripNotification" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     if (!Application.Current.Properties.ContainsKey(startMorningKey) || (Application.Current.Properties.ContainsKey(startMorningKey) && Application.Current.Properties[startMorningKey].ToString() != "true"))
                     {
-                        notification(trip.CourseName, " Dear Parent , " + student.tkvsbt011002 + "'s bus left the school and headed to home at " + trip.TripStartTime);
+                        notification(trip.CourseName, " Dear Parent , " + student.tkvsbt011002 + "'s bus started the morning trip and headed to the school at " + trip.TripStartTime);
                         Application.Current.Properties[startMorningKey] = "true";
 
-                        string message = " Dear Parent , " + student.tkvsbt011002 + "'s bus left the school and headed to home at " + trip.TripStartTime;
-                        DependencyService.Get<INotificationsCS>().sendNotification("Bus left the school", message);
+                        string message = " Dear Parent , " + student.tkvsbt011002 + "'s bus started the morning trip and headed to the school at " + trip.TripStartTime;
+                        DependencyService.Get<INotificationsCS>().sendNotification("Morning trip started", message);
                     }
                 }
             }
@@ -248,7 +245,7 @@ namespace ObmeVio
                 {
                     // Checked against the afternoon switch tkvsbt011052. The variable name says
                     // morning, but the key prefix is afternoon.
-                    string startMorningKey = "startAfternoonTripNotification" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    string startMorningKey = "startAfternoonTripNotification" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     if (!Application.Current.Properties.ContainsKey(startMorningKey) || (Application.Current.Properties.ContainsKey(startMorningKey) && Application.Current.Properties[startMorningKey].ToString() != "true"))
                     {
                         notification(trip.CourseName, " Dear Parent , " + student.tkvsbt011002 + "'s bus left the school and headed to home at " + trip.TripStartTime);
@@ -269,7 +266,7 @@ namespace ObmeVio
                 // using TripEndTime.
                 if (Application.Current.Properties["tkvsbt011043"].Equals(true))
                 {
-                    string endTripKey = "EndTripNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("dddMMMyyyy") + student.tkvsbt011001;
+                    string endTripKey = "EndTripNotificationCode" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
                     if (!Application.Current.Properties.ContainsKey(endTripKey) || (Application.Current.Properties.ContainsKey(endTripKey) && Application.Current.Properties[endTripKey].ToString() != "true"))
                     {
                         notification(trip.CourseName, "Dear Parent, " + student.tkvsbt011002 + "'s bus arrived the school at " + trip.TripEndTime);

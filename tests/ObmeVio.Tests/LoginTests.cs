@@ -45,6 +45,22 @@ namespace ObmeVio.Tests
         }
 
         [Fact]
+        public void MobilePageStaysResponsiveWhileThePasscodeIsLate()
+        {
+            using (var session = new Session())
+            {
+                OpenMobilePage(session);
+                Page1.token = "another-phone";
+                User.Type("TXT_Mobile", "01001234567");
+                System.Threading.Thread.Sleep(5000);
+                bool answered = System.Threading.Tasks.Task.Run(() => User.Find<Entry>("TXT_Mobile")).Wait(3000);
+                session.Server.Send(Phone.Push.Token, false, "Smart Code", "Safe Bus", "Welcome to Safe Bus. Passcode: NV1001 Password: 4821 safebus");
+                Assert.True(answered);
+                session.Shows("TXT_BusCode='NV1001' TXT_Password='4821'");
+            }
+        }
+
+        [Fact]
         public void MobileCheckRefusesEmptyAndUnknownNumbersAndWarnsOfOneUsedBefore()
         {
             using (var session = new Session())
@@ -54,6 +70,8 @@ namespace ObmeVio.Tests
                 session.Shows("Messages='Please add PassCode and Password correctly.'");
                 User.Type("TXT_Mobile", "01009999999");
                 session.Shows("Messages='Mobile number is incorrect.'");
+                session.Server.Send("all", true, null, "Safe Bus", "Trip starts");
+                session.Until(() => BusCode.message == "Trip starts");
                 User.Type("TXT_Mobile", "01112223334");
                 session.Line("[alert] Warning | This mobile phone has used the application before");
                 session.Shown<BusCode>();

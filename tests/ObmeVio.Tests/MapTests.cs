@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Device;
@@ -100,6 +102,53 @@ namespace ObmeVio.Tests
 
                 User.Tap("Close_details");
                 session.Until(() => body.TranslationY == rest);
+            }
+        }
+
+        static Position[] PinPositions(Page page) => Phone.Run(() => page.Descendants().OfType<CustomMap>().Single().Pins.Select(p => p.Position).ToArray());
+
+        [Fact]
+        public void BothMapsReadCoordinatesInAnyLocaleKeepPollingThroughAnOutageAndTellWhenTheyCannotLoad()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var session = new Session(loggedIn: true))
+                {
+                    var student = Phone.Run(() => ((List<Student>)User.Find<ListView>("studentListView").ItemsSource)[0]);
+                    var trip = Phone.Run(() => new TripData()).GetStudentCourse("1", "101").Result;
+                    var expected = new[] { new Position(29.97, 31.25), new Position(29.9602, 31.2569), new Position(29.9742, 31.2468) };
+                    User.Row("studentListView", 0);
+                    var tripMap = session.Shown<TripMap>();
+                    session.Line("[map] line blue through 6 points");
+                    Assert.Equal(expected, PinPositions(tripMap));
+                    User.Back();
+                    session.Until(() => User.Screen().StartsWith("StudentList"));
+
+                    Phone.Run(() => App.StudentListPage.Navigation.PushAsync(new ViewMap(trip, student)));
+                    var viewMap = session.Shown<ViewMap>();
+                    session.Until(() => session.Lines.Count(l => l == "[map] line blue through 6 points") == 2);
+                    Assert.Equal(expected, PinPositions(viewMap));
+
+                    // The service is away for one poll, then back on the same address.
+                    session.Server.Stop();
+                    System.Threading.Thread.Sleep(12000);
+                    var port = new Uri(session.Server.ServiceUrl).Port;
+                    var again = new Server.Service(System.IO.Path.Combine(session.DataFolder, "world.json"), port);
+                    again.Start();
+                    int moves = session.Lines.Count(l => l.StartsWith("[map] marker 'Maadi Morning A'"));
+                    session.Until(() => session.Lines.Count(l => l.StartsWith("[map] marker 'Maadi Morning A'")) > moves, 15);
+
+                    again.Stop();
+                    Phone.Run(() => App.StudentListPage.Navigation.PushAsync(new TripMap(trip, student)));
+                    session.Line("[alert] Trip Map | ");
+                    Phone.Run(() => App.StudentListPage.Navigation.PushAsync(new ViewMap(trip, student)));
+                    session.Line("[alert] View Map | ");
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
             }
         }
 

@@ -42,8 +42,10 @@ namespace ObmeVio.Tests
                 System.Threading.Thread.Sleep(500);
                 Assert.Equal(1, Count(session, "Pick up |"));
                 Assert.Equal(1, Count(session, "Bus arrival |"));
-                Assert.Equal(0, Count(session, "has boarded the bus"));
-                Assert.Equal("true", session.Property("PickupNotificationCode7" + DateTime.Now.ToString("dddMMMyyyy") + "101"));
+                session.Line("[notification] Maadi Morning A |  Dear Parent , your Child Youssef Omar has boarded the bus.");
+                Assert.Equal(1, Count(session, "has boarded the bus"));
+                // One key a date, so the same weekday later in the month alerts again.
+                Assert.Equal("true", session.Property("PickupNotificationCode7" + DateTime.Now.ToString("ddMMMyyyy") + "101"));
             }
         }
 
@@ -63,14 +65,15 @@ namespace ObmeVio.Tests
                     settings.dropNotification(trip, student);
                 });
                 session.Line("[notification] Maadi Morning A |  Dear Parent , your Child Youssef Omar has boarded the bus.");
-                session.Line("[notification] Bus left the school |  Dear Parent , Youssef Omar's bus left the school and headed to home at 07:00");
+                session.Line("[notification] Morning trip started |  Dear Parent , Youssef Omar's bus started the morning trip and headed to the school at 07:00");
                 session.Line("[notification] Bus arrived the school | Dear Parent, Youssef Omar's bus arrived the school at 07:45");
                 session.Line("[notification] Safe Bus | Dear Parent, Bus is approching to drop Youssef Omar in 1 Min.");
                 session.Line("[notification] Bus arrival |  Dear Parent, Youssef Omar's bus has just arrived.");
                 Phone.Run(() => settings.dropedNotification(trip, student));
+                session.Line("[notification] Maadi Morning A |  Dear Parent, your child Youssef Omar off-boarded from Bus at Home.");
                 System.Threading.Thread.Sleep(500);
-                Assert.Equal(2, Count(session, "left the school"));
-                Assert.Equal(0, Count(session, "off-boarded"));
+                Assert.Equal(0, Count(session, "left the school"));
+                Assert.Equal(1, Count(session, "off-boarded"));
             }
         }
 

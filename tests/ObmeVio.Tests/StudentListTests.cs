@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Device;
 using Newtonsoft.Json.Linq;
@@ -53,7 +56,7 @@ namespace ObmeVio.Tests
                 world["Trips"] = JArray.FromObject(new object[]
                 {
                     new { StudentId = 101, CourseId = 7, RidingStatus = 2, IsFinished = false, LeavingTime = "" },
-                    new { StudentId = 102, CourseId = 8, RidingStatus = 2, IsFinished = false, LeavingTime = "" },
+                    new { StudentId = 102, CourseId = 8, RidingStatus = 1, IsFinished = false, LeavingTime = "" },
                     new { StudentId = 104, CourseId = 8, RidingStatus = 1, IsFinished = false, LeavingTime = "15:20" },
                     new { StudentId = 105, CourseId = 7, RidingStatus = 1, IsFinished = true, LeavingTime = "" },
                     new { StudentId = 106, CourseId = 8, RidingStatus = 1, IsFinished = true, LeavingTime = "15:30" },
@@ -142,6 +145,23 @@ namespace ObmeVio.Tests
                     session.Until(() => User.Screen().StartsWith("StudentList"));
                 }
                 Assert.False(Phone.Activity.IsFinishing);
+
+                // Yes ends the app, so it runs on a phone of its own: the Device example.
+                Phone.Stop();
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+                foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Device.dll"), "--data", session.DataFolder, "--service", session.Server.ServiceUrl, "--relay", session.Server.PushRelay })
+                    start.ArgumentList.Add(arg);
+                using (var device = Process.Start(start))
+                {
+                    var printed = device.StandardOutput.ReadToEndAsync();
+                    device.StandardInput.WriteLine("wait 4");
+                    device.StandardInput.WriteLine("back");
+                    bool exited = device.WaitForExit(20000);
+                    if (!exited)
+                        device.Kill();
+                    Assert.True(exited, printed.Result);
+                    Assert.Contains("[alert] Exit page | Do you want to exit the application? | Yes / No", printed.Result);
+                }
             }
         }
     }

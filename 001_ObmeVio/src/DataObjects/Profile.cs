@@ -19,7 +19,7 @@ namespace ObmeVio.DataObjects
         public async Task<Profile> Get_Profile_data(string fatherEmail)
         {
             var content = new StringContent(JsonConvert.SerializeObject(new { fatherEmail }), Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(Application.Current.Properties["ServiceURL"] + "Get_Profile_data", content);

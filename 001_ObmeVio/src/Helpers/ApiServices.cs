@@ -18,7 +18,7 @@ namespace ObmeVio
         async Task<string> Post(string operation, object body)
         {
             var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(Application.Current.Properties["ServiceURL"] + operation, content);

@@ -18,7 +18,7 @@ namespace ObmeVio.Models
         public async Task<List<Position>> GetCourseSegment(string SchoolID, string CourseID)
         {
             var content = new StringContent(JsonConvert.SerializeObject(new { SchoolID, CourseID }), Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(Application.Current.Properties["ServiceURL"] + "GetCourseSegment", content);

@@ -78,9 +78,9 @@ namespace ObmeVio.Models
             var content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new { BusCode = BusCode, Password = Password, AccountEmail = AccountEmail }),
                                                             System.Text.Encoding.UTF8, "application/json");
 
-            // A new HttpClient is created for every call and never disposed; each method in this
-            // class repeats this pattern.
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            // A new HttpClient is created for every call and disposed when the call ends; each
+            // method in this class repeats this pattern.
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             try
             {
                 System.Net.Http.HttpResponseMessage response = await client.PostAsync(ServiceURL + "CheckParentPrivilege", content);
@@ -126,7 +126,7 @@ namespace ObmeVio.Models
             // JSON.
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             try
             {
                 System.Net.Http.HttpResponseMessage response = await client.PostAsync(ServiceURL + "firebaseTopic", content);
@@ -154,7 +154,7 @@ namespace ObmeVio.Models
             var content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new { Mobile = Mobile, Hash = Hash, token = token }),
                                                             System.Text.Encoding.UTF8, "application/json");
 
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             try
             {
                 System.Net.Http.HttpResponseMessage response = await client.PostAsync(ServiceURL + "CheckMobile", content);
@@ -184,7 +184,7 @@ namespace ObmeVio.Models
             var content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new { Mobile = Mobile }),
                                                             System.Text.Encoding.UTF8, "application/json");
 
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             try
             {
                 System.Net.Http.HttpResponseMessage response = await client.PostAsync(ServiceURL + "CheckLimit", content);
@@ -213,7 +213,7 @@ namespace ObmeVio.Models
             var content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new { BusCode = BusCode, Password = Password, AccountEmail = AccountEmail }),
                                                             System.Text.Encoding.UTF8, "application/json");
 
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             try
             {
                 System.Net.Http.HttpResponseMessage response = await client.PostAsync(ServiceURL + "AddNewStudent", content);
@@ -243,7 +243,7 @@ namespace ObmeVio.Models
         {
             var content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new { fatherEmail = fatherEmail }), System.Text.Encoding.UTF8, "application/json");
 
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             try
             {
                 // The endpoint name is capitalised ("GetListOfStudent") while the method name is

@@ -58,7 +58,7 @@ namespace ObmeVio.Models
             // IDs are sent as JSON strings, e.g. SchoolID 3 and StudentID 17 give { "SchoolID":
             // "3" , "StudentID": "17" }.
             var content = new StringContent("{ \"SchoolID\": \"" + SchoolID + "\" , \"StudentID\": \"" + StudentID + "\" }", Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(ServiceURL + "GetStudentCourse", content);
@@ -85,7 +85,7 @@ namespace ObmeVio.Models
         public async Task<TripData> GetStudentTrip(string SchoolID, string StudentID)
         {
             var content = new StringContent("{ \"SchoolID\": \"" + SchoolID + "\" , \"StudentID\": \"" + StudentID + "\" }", Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(ServiceURL + "GetStudentTrip", content);
@@ -110,7 +110,7 @@ namespace ObmeVio.Models
             // CourseID travels as a string here, although TripData.CourseID is a short, so the
             // caller converts it.
             var content = new StringContent("{ \"SchoolID\": \"" + SchoolID + "\" , \"CourseID\": \"" + CourseID + "\" }", Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(ServiceURL + "GetCurrentTripLoc", content);
@@ -135,7 +135,7 @@ namespace ObmeVio.Models
             // Both points go as strings, e.g. "24.7", "46.6" for the first, and are sent exactly
             // as the caller formatted them.
             var content = new StringContent("{ \"FirstLatPoint\": \"" + FirstLatPoint + "\" , \"FirstLngPoint\": \"" + FirstLngPoint + "\" , \"SecondLatPoint\": \"" + SecondLatPoint + "\" , \"SecondLngPoint\": \"" + SecondLngPoint + "\" }", Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(ServiceURL + "GetRouteDetails", content);
@@ -160,7 +160,7 @@ namespace ObmeVio.Models
         {
             // Same request body as GetRouteDetails; only the operation name differs.
             var content = new StringContent("{ \"FirstLatPoint\": \"" + FirstLatPoint + "\" , \"FirstLngPoint\": \"" + FirstLngPoint + "\" , \"SecondLatPoint\": \"" + SecondLatPoint + "\" , \"SecondLngPoint\": \"" + SecondLngPoint + "\" }", Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(ServiceURL + "GetRouteDuratinKM", content);
@@ -182,7 +182,7 @@ namespace ObmeVio.Models
         public async Task<List<Position>> GetTripPath(string SchoolID, string CourseID)
         {
             var content = new StringContent("{ \"SchoolID\": \"" + SchoolID + "\" , \"CourseID\": \"" + CourseID + "\" }", Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(ServiceURL + "GetTripPath", content);
@@ -206,7 +206,7 @@ namespace ObmeVio.Models
         public async Task<bool> Set_Riding_Status(string Student_id, string Course_id)
         {
             var content = new StringContent("{ \"Student_id\": \"" + Student_id + "\" , \"Course_id\": \"" + Course_id + "\"}", Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
                 var response = await client.PostAsync(ServiceURL + "Set_Riding_Status", content);

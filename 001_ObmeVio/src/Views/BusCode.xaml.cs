@@ -40,7 +40,7 @@ namespace ObmeVio.Views
  
             if (os == 1)
             {
-                if (message!=null)
+                if (message!=null && message.Contains("Passcode: "))
                 {
                     IOSEvent(message);
                 }
@@ -48,7 +48,7 @@ namespace ObmeVio.Views
             }
             else
             {
-                if (message!=null)
+                if (message!=null && message.Contains("Passcode: "))
                 {
                     AndroidEvent(message);
                 }
@@ -75,7 +75,7 @@ namespace ObmeVio.Views
             TXT_Password.Text = Password;
             if (os == 1)
             {
-                if (message != null)
+                if (message != null && message.Contains("Passcode: "))
                 {
                     IOSEvent(message);
                 }
@@ -278,6 +278,7 @@ namespace ObmeVio.Views
                         MasterDetailPage1 masterDetail = new MasterDetailPage1();
                         Navigation.InsertPageBefore(masterDetail, this);
                         await Navigation.PopAsync();
+                        GlobalEvents.OnSMSReceived -= GlobalEvents_OnSMSReceived;
 
                         ApiServices aps = new ApiServices();
                         string s = await Task.Run(() => aps.SendTokenToServer(LRes.tkvsbt011001, LRes.tkvsbt011000, vid, token, true, os));

@@ -147,7 +147,7 @@ namespace ObmeVio.Views
                             Messages.IsVisible = false;
 
                             await Task.Delay(4000);
-                            do { } while (!Flag);
+                            while (!Flag) await Task.Delay(100);
 
                             await Navigation.PushAsync(new BusCode());
                         }
@@ -175,6 +175,7 @@ namespace ObmeVio.Views
                 }
                 catch (Exception x)
                 {
+                    WaitingScreenOff();
                     await DisplayAlert("No Connection!", "Sorry service is not available Right now", "OK");
                 }
             }

@@ -41,7 +41,7 @@ namespace ObmeVio.Views
                 if (student_lst == null)
                 {
                     await PopupNavigation.Instance.PopAsync(true);
-                    await DisplayAlert(App.resmgr.GetString("Alert", LocalizationExtension.Ci), App.resmgr.GetString("Error", LocalizationExtension.Ci), App.resmgr.GetString("Ok", LocalizationExtension.Ci));
+                    await this.StudentList.DisplayAlert(App.resmgr.GetString("Alert", LocalizationExtension.Ci), App.resmgr.GetString("Error", LocalizationExtension.Ci), App.resmgr.GetString("Ok", LocalizationExtension.Ci));
                     this.StudentList.Refresh(null);
                     return;
                 }
@@ -52,7 +52,7 @@ namespace ObmeVio.Views
             catch (Exception ex)
             {
                 await PopupNavigation.Instance.PopAsync(true);
-                await DisplayAlert(App.resmgr.GetString("Alert", LocalizationExtension.Ci), ex.Message, App.resmgr.GetString("Ok", LocalizationExtension.Ci));
+                await this.StudentList.DisplayAlert(App.resmgr.GetString("Alert", LocalizationExtension.Ci), ex.Message, App.resmgr.GetString("Ok", LocalizationExtension.Ci));
                 this.StudentList.Refresh(null);
             }
         }

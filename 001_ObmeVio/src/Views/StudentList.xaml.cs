@@ -197,11 +197,10 @@ namespace ObmeVio.Views
                                             {//Leave school//
                                                 DependencyService.Get<IAccountsService>().SetTopic("tid" + currentTrip.CourseID + "scid" + School_id);
 
-                                                // On the trip away from school an empty LeavingTime,
-                                                // with Riding_status not 1, is treated as still on
-                                                // the bus, and only then is the per-student topic
-                                                // subscribed.
-                                                if (currentTrip.Riding_status != 1 && currentTrip.LeavingTime == "")
+                                                // On the trip away from school a child riding (status
+                                                // 1) with an empty LeavingTime is still on the bus,
+                                                // and only then is the per-student topic subscribed.
+                                                if (currentTrip.Riding_status == 1 && currentTrip.LeavingTime == "")
                                                 {
                                                     studentsArray[i].studentStatus = "On Bus";
                                                     studentsArray[i].studentStatusColor = "#5ff442";
@@ -397,7 +396,8 @@ namespace ObmeVio.Views
                     if (await DisplayAlert("Exit page", exitapp, yes, no))
                     {
                         base.OnBackButtonPressed();
-                        Process.GetCurrentProcess().CloseMainWindow();
+                        await Application.Current.SavePropertiesAsync();
+                        Process.GetCurrentProcess().Kill();
                     }
                 });
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -105,7 +106,7 @@ namespace ObmeVio.Views
                 CustomPin StudPin = new CustomPin
                 {
                     Type = PinType.Place,
-                    Position = new Position(double.Parse(SelectedStudent.tkvsbt011008), double.Parse(SelectedStudent.tkvsbt011009)),
+                    Position = new Position(double.Parse(SelectedStudent.tkvsbt011008, CultureInfo.InvariantCulture), double.Parse(SelectedStudent.tkvsbt011009, CultureInfo.InvariantCulture)),
                     Label = SelectedStudent.tkvsbt011002,
                     Address = SelectedStudent.tkvsbt011006,
                     Id = "Student" + SelectedStudent.tkvsbt011001
@@ -113,7 +114,7 @@ namespace ObmeVio.Views
                 CustomPin SchoolPin = new CustomPin
                 {
                     Type = PinType.SavedPin,
-                    Position = new Position(double.Parse(Application.Current.Properties["SchoolLat"].ToString()), double.Parse(Application.Current.Properties["SchoolLong"].ToString())),
+                    Position = new Position(double.Parse(Application.Current.Properties["SchoolLat"].ToString(), CultureInfo.InvariantCulture), double.Parse(Application.Current.Properties["SchoolLong"].ToString(), CultureInfo.InvariantCulture)),
                     Label = Application.Current.Properties["SchoolName1"].ToString(),
                     Address = Application.Current.Properties["SchoolAddress1"].ToString(),
                     Id = "School" + SelectedStudent.tkvsbt011000.ToString()
@@ -121,7 +122,7 @@ namespace ObmeVio.Views
                 CustomPin BusBinPin = new CustomPin
                 {
                     Type = PinType.Generic,
-                    Position = new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)),
+                    Position = new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)),
                     Label = TripData.CourseName,
                     Id = "Course" + TripData.CourseID.ToString()
                 };
@@ -132,15 +133,16 @@ namespace ObmeVio.Views
                 customMap.Pins.Add(BusBinPin);
 
                 customMap.MoveToRegion(MapSpan.FromCenterAndRadius(
-                    new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)), Distance.FromMeters(300)));
+                    new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)), Distance.FromMeters(300)));
 
-                customMap.busOnRoadIndex = busOnRoadIndex(lstDecodedPoints.ToArray(), new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)));
+                customMap.busOnRoadIndex = busOnRoadIndex(lstDecodedPoints.ToArray(), new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)));
                 main.Children.Add(customMap);
 
                 UpdateTripTimeInfo(TripData.LastLat, TripData.lastLong);
             }
-            catch
+            catch (Exception ex)
             {
+                await DisplayAlert("Trip Map", ex.Message, "OK");
             }
             WaitingScreenOff();
         }
@@ -155,16 +157,15 @@ namespace ObmeVio.Views
                     TripData objTripData = new TripData();
                     TripCurrentData objTripCurrentData = await objTripData.GetCurrentTripLoc(SelectedStudent.tkvsbt011000.ToString(), TripData.CourseID.ToString());
 
-                    customMap.Pins.RemoveAt(2);
-
                     CustomPin BusBinPin = new CustomPin
                     {
                         Type = PinType.Generic,
-                        Position = new Position(double.Parse(objTripCurrentData.LastLat), double.Parse(objTripCurrentData.lastLong)),
+                        Position = new Position(double.Parse(objTripCurrentData.LastLat, CultureInfo.InvariantCulture), double.Parse(objTripCurrentData.lastLong, CultureInfo.InvariantCulture)),
                         Label = TripData.CourseName,
                         Id = "Course" + TripData.CourseID.ToString()
                     };
 
+                    customMap.Pins.RemoveAt(2);
                     customMap.Pins.Add(BusBinPin);
                     customMap.CustomPins[2] = BusBinPin;
 
@@ -173,6 +174,7 @@ namespace ObmeVio.Views
             }
             catch
             {
+                if (flag) DrawBusBin();
             }
         }
 
@@ -189,7 +191,7 @@ namespace ObmeVio.Views
                 var dataArr = data.Split('&');
 
                 DateTime time;
-                time = DateTime.Now.AddSeconds(Double.Parse(dataArr[0]));
+                time = DateTime.Now.AddSeconds(Double.Parse(dataArr[0], CultureInfo.InvariantCulture));
                 LBL_EstTime.Text = time.ToString("hh:mm tt");
                 LBL_EstDuration.Text = dataArr[1];
                 LBL_EstDistance.Text = dataArr[2];

@@ -9,6 +9,7 @@ using ObmeVio.Models;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Linq;
+using System.Globalization;
 
 namespace ObmeVio.Views
 {
@@ -176,8 +177,8 @@ namespace ObmeVio.Views
 
         /// <summary>
         /// async void: callers cannot await it, and the waiting overlay is what covers the load.
-        /// Any failure, such as a missing Application property or an unparsable coordinate, is
-        /// swallowed and leaves the map off the page.
+        /// Any failure, such as a missing Application property or an unparsable coordinate, leaves
+        /// the map off the page and is shown in an alert.
         /// </summary>
         public async void GetMapData()
         {
@@ -202,7 +203,7 @@ namespace ObmeVio.Views
                 var StudentPin = new CustomPin
                 {
                     Type = PinType.SavedPin,
-                    Position = new Position(double.Parse(SelectedStudent.tkvsbt011008), double.Parse(SelectedStudent.tkvsbt011009)),
+                    Position = new Position(double.Parse(SelectedStudent.tkvsbt011008, CultureInfo.InvariantCulture), double.Parse(SelectedStudent.tkvsbt011009, CultureInfo.InvariantCulture)),
                     Label = SelectedStudent.tkvsbt011002,
                     Id = "Student" + SelectedStudent.tkvsbt011001
                 };
@@ -211,7 +212,7 @@ namespace ObmeVio.Views
                 var SchoolPin = new CustomPin
                 {
                     Type = PinType.Place,
-                    Position = new Position(double.Parse(Application.Current.Properties["SchoolLat"].ToString()), double.Parse(Application.Current.Properties["SchoolLong"].ToString())),
+                    Position = new Position(double.Parse(Application.Current.Properties["SchoolLat"].ToString(), CultureInfo.InvariantCulture), double.Parse(Application.Current.Properties["SchoolLong"].ToString(), CultureInfo.InvariantCulture)),
                     Label = Application.Current.Properties["SchoolName1"].ToString(),
                     Id = "School" + SelectedStudent.tkvsbt011000.ToString()
                 };
@@ -219,7 +220,7 @@ namespace ObmeVio.Views
                 var CoursePin = new CustomPin
                 {
                     Type = PinType.Generic,
-                    Position = new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)),
+                    Position = new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)),
                     Label = TripData.CourseName,
                     Id = "Course" + TripData.CourseID.ToString()
                 };
@@ -232,16 +233,17 @@ namespace ObmeVio.Views
 
                 // Centres on the bus's last known position with a 300 m radius, not on the home or
                 // school.
-                customMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)), Distance.FromMeters(300)));
+                customMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)), Distance.FromMeters(300)));
 
 
-                customMap.busOnRoadIndex = busOnRoadIndex(lstDecodedPoints.ToArray(), new Position(double.Parse(TripData.LastLat), double.Parse(TripData.lastLong)));
+                customMap.busOnRoadIndex = busOnRoadIndex(lstDecodedPoints.ToArray(), new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)));
                 main.Children.Add(customMap);
 
                 UpdateTripTimeInfo(TripData.LastLat, TripData.lastLong);
             }
-            catch
+            catch (Exception ex)
             {
+                await DisplayAlert("View Map", ex.Message, "OK");
             }
 
 
@@ -285,7 +287,7 @@ namespace ObmeVio.Views
 
                     // Polling waits first, so the first bus refresh lands ten seconds after the
                     // page appears. The loop stops only when flag is false, which OnDisappearing
-                    // sets; an exception also ends it silently.
+                    // sets; after an exception it starts again while the page shows.
                     await Task.Delay(10000);
 
                     var tt = DynamicPageView.Children.FirstOrDefault();
@@ -305,19 +307,18 @@ namespace ObmeVio.Views
                     var tripdata = new TripData();
                     var data = await tripdata.GetCurrentTripLoc(SelectedStudent.tkvsbt011000.ToString(), TripData.CourseID.ToString());
 
-                    // Removes by position, not by Id: this assumes the bus pin is still the third
-                    // pin, as GetMapData added it after the student and school pins. If GetMapData
-                    // failed before adding pins, this throws and polling ends.
-                    customMap.Pins.RemoveAt(2);
-
                     var CoursePin = new CustomPin
                     {
                         Type = PinType.Generic,
-                        Position = new Position(double.Parse(data.LastLat), double.Parse(data.lastLong)),
+                        Position = new Position(double.Parse(data.LastLat, CultureInfo.InvariantCulture), double.Parse(data.lastLong, CultureInfo.InvariantCulture)),
                         Label = TripData.CourseName,
                         Id = "Course" + TripData.CourseID.ToString()
                     };
 
+                    // Removes by position, not by Id: this assumes the bus pin is still the third
+                    // pin, as GetMapData added it after the student and school pins. If GetMapData
+                    // has not added the pins, this throws and polling starts again.
+                    customMap.Pins.RemoveAt(2);
                     customMap.Pins.Add(CoursePin);
                     customMap.CustomPins[2] = CoursePin;
 
@@ -329,6 +330,7 @@ namespace ObmeVio.Views
             }
             catch
             {
+                if (flag) DrawBusBin();
             }
         }
 
@@ -348,7 +350,7 @@ namespace ObmeVio.Views
 
                 var result = lstRouteDuratinKM[0];
 
-                var timeinsec = double.Parse(result);
+                var timeinsec = double.Parse(result, CultureInfo.InvariantCulture);
 
                 // Example: 600 seconds at 08:05 gives 08:15. The "hh" format is a 12-hour clock
                 // with no AM/PM marker.
