@@ -22,6 +22,7 @@ namespace ObmeVio.Droid
 
         public async override void OnReceive(Context context, Intent intent)
         {
+            EmailAccount = GetAccountData(context);
             try
             {
                 if (intent.GetStringExtra("ServiceURL") != null && intent.GetStringExtra("ServiceURL") != "")
@@ -37,7 +38,6 @@ namespace ObmeVio.Droid
             {
                 Android.Widget.Toast.MakeText(context, "Error1: " + ex1.Message, ToastLength.Short).Show();
             }
-            EmailAccount = GetAccountData(context);
         }
 
         void startServiceDirectly(Context context)
@@ -86,7 +86,7 @@ namespace ObmeVio.Droid
             }
             catch (Exception ex1)
             {            
-                return ex1.Message;
+                return "";
             }
         }
 
@@ -97,7 +97,7 @@ namespace ObmeVio.Droid
                   "{ \"SchoolID\": \"" + SchoolID + "\" , \"StudentID\": \"" + StudentID + "\" }",
                    Encoding.UTF8, "application/json");
 
-            var _httpClient = new HttpClient();
+            using var _httpClient = new HttpClient();
 
             try
             {
@@ -126,7 +126,7 @@ namespace ObmeVio.Droid
                   "{ \"fatherEmail\": \"" + fatherEmail + "\" }",
                    Encoding.UTF8, "application/json");
 
-            var _httpClient = new HttpClient();
+            using var _httpClient = new HttpClient();
 
             try
             {

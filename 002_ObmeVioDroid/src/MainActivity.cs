@@ -149,10 +149,10 @@ namespace ObmeVio.Droid
         public void alarmMethod()
         {
             AlarmManager alarm = (AlarmManager)GetSystemService(AlarmService);
-            Intent alarmIntent = new Intent(ThisActivity, alarm.Class);
+            Intent alarmIntent = new Intent(ThisActivity, typeof(Models.AlarmReceiverCS));
             PendingIntent pending = PendingIntent.GetBroadcast(ThisActivity, 0, alarmIntent, 0);
 
-            alarm.SetExact(AlarmType.RtcWakeup, DateTime.Now.Ticks, pending);
+            alarm.SetExact(AlarmType.RtcWakeup, DateTimeOffset.Now.ToUnixTimeMilliseconds(), pending);
         }
 
         void RequestSMSPermission()

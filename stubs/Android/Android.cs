@@ -190,6 +190,8 @@ namespace Android.Runtime
             lock (fieldNames) name = fieldNames[jfieldID];
             Java.Lang.Object.FromHandle(jobject).Fields[name] = val;
         }
+
+        public static void DeleteGlobalRef(IntPtr jobject) { }
     }
 
     public static class ResourceIdManager

@@ -270,7 +270,7 @@ namespace Firebase.Messaging
         internal RemoteMessage(string from, string title, string body)
         {
             From = from;
-            notification = new Notification(title, body);
+            notification = title == null && body == null ? null : new Notification(title, body);
         }
 
         public string From { get; }

@@ -2,7 +2,8 @@
  * The phone's push client (part of stubs/Android, the phone stand-in): the phone's token, the
  * topics it is subscribed to, and a worker that fetches from the push relay (Settings.PushRelay)
  * the messages for the token or its topics and hands each to the app's service that declares
- * com.google.firebase.MESSAGING_EVENT, on that worker thread as Firebase does.
+ * com.google.firebase.MESSAGING_EVENT, on that worker thread as Firebase does. A message with
+ * neither title nor body comes as a data-only message, with no notification payload.
  */
 using System;
 using System.Collections.Generic;
@@ -70,7 +71,10 @@ namespace StandIn
                     var messages = JsonConvert.DeserializeObject<List<Message>>(client.GetStringAsync(url, stop.Token).GetAwaiter().GetResult());
                     foreach (var message in messages)
                         foreach (var type in Phone.Components("com.google.firebase.MESSAGING_EVENT"))
-                            ((FirebaseMessagingService)Activator.CreateInstance(type, true)).OnMessageReceived(new RemoteMessage(message.From, message.Title, message.Body));
+                        {
+                            try { ((FirebaseMessagingService)Activator.CreateInstance(type, true)).OnMessageReceived(new RemoteMessage(message.From, message.Title, message.Body)); }
+                            catch (Exception e) { Phone.Print("crash", e.GetType().Name + ": " + e.Message); }
+                        }
                     stop.Token.WaitHandle.WaitOne(300);
                 }
                 catch (Exception)

@@ -31,6 +31,8 @@ namespace ObmeVio.Tests
                 Assert.IsType<AccountsService>(Phone.Run(() => DependencyService.Get<IAccountsService>()));
                 Assert.Equal("NotificationsCS", Phone.Run(() => DependencyService.Get<INotificationsCS>().GetType().Name));
                 Assert.Equal(Session.Account, Phone.Run(() => DependencyService.Get<IAccountsService>().GetData()));
+                Phone.Settings.GoogleAccount = "";
+                Assert.Equal("", Phone.Run(() => DependencyService.Get<IAccountsService>().GetData()));
             }
         }
 
@@ -60,7 +62,10 @@ namespace ObmeVio.Tests
                 Phone.Activity.StartService(new Intent(Phone.Activity, typeof(LongRunningTaskService)));
                 session.Line("[service] LongRunningTaskService started");
                 Phone.Run(() => new LongRunningTaskService().OnTaskRemoved(null));
-                session.Line(", every 14 s");
+                session.Line("[alarm] AlarmReceiver in 14 s, every 14 s");
+                int rearmed = session.Lines.Count();
+                session.Until(() => session.Lines.Skip(rearmed).Any(l => l.StartsWith("[broadcast] AlarmReceiver")), 20);
+                Assert.StartsWith("[broadcast] AlarmReceiver ServiceURL=" + session.Server.ServiceUrl, session.Lines.Skip(rearmed).First(l => l.StartsWith("[broadcast] AlarmReceiver")));
 
                 var ringer = (BroadcastReceiver)Activator.CreateInstance(typeof(MainActivity).Assembly.GetType("ObmeVio.Droid.Models.AlarmReceiverCS"), true);
                 ringer.OnReceive(Phone.Activity, new Intent("any"));
@@ -83,6 +88,8 @@ namespace ObmeVio.Tests
                 session.Server.Send(Phone.Push.Token, false, "Smart Code", "Safe Bus", "Hello");
                 session.Line("[notification] Smart Code | Hello");
                 session.Until(() => BusCode.message == "Hello" && Page1.Flag);
+                session.Server.Send(Phone.Push.Token, false, "Smart Code", null, null);
+                session.Until(() => session.Lines.Contains("[notification] Smart Code | ") && BusCode.message == null);
 
                 var student = Phone.Run(() => new Student());
                 Assert.Equal("sent", student.firebaseTopic("all", "Trip starts", "Safe Bus", true).Result);

@@ -13,7 +13,7 @@ namespace ObmeVio.Droid.Models
         {
             var notification = RingtoneManager.GetDefaultUri(RingtoneType.Alarm);
             var r = RingtoneManager.GetRingtone(context, notification);
-            r.Play();
+            r?.Play();
         }
     }
 }

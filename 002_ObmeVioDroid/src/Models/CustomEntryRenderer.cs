@@ -44,6 +44,7 @@ namespace ObmeVio.Droid.Models
                 // field existing in the device's TextView class.
                 IntPtr mCursorDrawableResProperty = JNIEnv.GetFieldID(textViewClass, "mCursorDrawableRes", "I");
                 JNIEnv.SetField(Control.Handle, mCursorDrawableResProperty, Resource.Drawable.my_cursor);
+                JNIEnv.DeleteGlobalRef(textViewClass);
             }
         }
     }

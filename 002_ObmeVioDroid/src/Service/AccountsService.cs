@@ -24,8 +24,8 @@ namespace ObmeVio.Droid.Service
             var manager = AccountManager.Get(MainActivity.ThisActivity);
             var accounts = manager.GetAccountsByType("com.google"); // REQUIRES GET_ACCOUNTS PERMISSION)
 
-            // Throws when the device has no Google account, since the array is then empty.
-            string res = accounts[0].Name;
+            // Empty when the device has no Google account.
+            string res = accounts.Length > 0 ? accounts[0].Name : "";
 
             return res;
         }

@@ -24,14 +24,13 @@ namespace ObmeVio.Droid.Service
         public override void OnMessageReceived(RemoteMessage message)
         {
             Log.Debug(TAG, "From: " + message.From);
-            // GetNotification returns null for data-only messages, so this method expects every
-            // message to carry a notification payload.
-            Log.Debug(TAG, "Notification Message Body: " + message.GetNotification().Body);
+            // GetNotification returns null for data-only messages, which then have no body.
+            Log.Debug(TAG, "Notification Message Body: " + message.GetNotification()?.Body);
 
-            messagebody = message.GetNotification().Body;
+            messagebody = message.GetNotification()?.Body;
             BusCode.message = messagebody;
             Page1.Flag = true;
-            sendNotification(message.From, message.GetNotification().Body);
+            sendNotification(message.From, message.GetNotification()?.Body);
          
         }
        
