@@ -243,13 +243,12 @@ namespace ObmeVio
             {
                 if (Application.Current.Properties["tkvsbt011052"].Equals(true))
                 {
-                    // Checked against the afternoon switch tkvsbt011052. The variable name says
-                    // morning, but the key prefix is afternoon.
-                    string startMorningKey = "startAfternoonTripNotification" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
-                    if (!Application.Current.Properties.ContainsKey(startMorningKey) || (Application.Current.Properties.ContainsKey(startMorningKey) && Application.Current.Properties[startMorningKey].ToString() != "true"))
+                    // Checked against the afternoon switch tkvsbt011052.
+                    string startAfternoonKey = "startAfternoonTripNotification" + trip.CourseID.ToString() + DateTime.Now.ToString("ddMMMyyyy") + student.tkvsbt011001;
+                    if (!Application.Current.Properties.ContainsKey(startAfternoonKey) || (Application.Current.Properties.ContainsKey(startAfternoonKey) && Application.Current.Properties[startAfternoonKey].ToString() != "true"))
                     {
                         notification(trip.CourseName, " Dear Parent , " + student.tkvsbt011002 + "'s bus left the school and headed to home at " + trip.TripStartTime);
-                        Application.Current.Properties[startMorningKey] = "true";
+                        Application.Current.Properties[startAfternoonKey] = "true";
 
                         string message = " Dear Parent , " + student.tkvsbt011002 + "'s bus left the school and headed to home at " + trip.TripStartTime;
                         DependencyService.Get<INotificationsCS>().sendNotification("Bus left the school", message);

@@ -92,39 +92,30 @@ namespace ObmeVio.Views
         }
         private void IOSEvent(string message)
         {
-            string ss ="Passcode: ";
-            string[] as1 = message.Split(new string[] { ss }, StringSplitOptions.RemoveEmptyEntries);
+            string[] passcodeParts = message.Split(new string[] { "Passcode: " }, StringSplitOptions.RemoveEmptyEntries);
 
-            string aa = "Password: ";
-            string[] as2 = as1[1].Split(new string[] { aa }, StringSplitOptions.RemoveEmptyEntries);
-            TXT_BusCode.Text = as2[0].Trim();
-            string cc = "safebus";
-            string[] as3 = as2[1].Split(new string[] { cc }, StringSplitOptions.RemoveEmptyEntries);
-            TXT_Password.Text = as3[0].Trim();
+            string[] passwordParts = passcodeParts[1].Split(new string[] { "Password: " }, StringSplitOptions.RemoveEmptyEntries);
+            TXT_BusCode.Text = passwordParts[0].Trim();
+            string[] signatureParts = passwordParts[1].Split(new string[] { "safebus" }, StringSplitOptions.RemoveEmptyEntries);
+            TXT_Password.Text = signatureParts[0].Trim();
         }
         private void AndroidEvent(string message)
         {
-            string ss = "Passcode: ";
-            string[] as1 = message.Split(new string[] { ss }, StringSplitOptions.RemoveEmptyEntries);
+            string[] passcodeParts = message.Split(new string[] { "Passcode: " }, StringSplitOptions.RemoveEmptyEntries);
 
-            string aa = "Password: ";
-            string[] as2 = as1[1].Split(new string[] { aa }, StringSplitOptions.RemoveEmptyEntries);
-            TXT_BusCode.Text = as2[0].Trim();
-            string cc = "safebus";
-            string[] as3 = as2[1].Split(new string[] { cc }, StringSplitOptions.RemoveEmptyEntries);
-            TXT_Password.Text = as3[0].Trim();
+            string[] passwordParts = passcodeParts[1].Split(new string[] { "Password: " }, StringSplitOptions.RemoveEmptyEntries);
+            TXT_BusCode.Text = passwordParts[0].Trim();
+            string[] signatureParts = passwordParts[1].Split(new string[] { "safebus" }, StringSplitOptions.RemoveEmptyEntries);
+            TXT_Password.Text = signatureParts[0].Trim();
         }
         private void GlobalEvents_OnSMSReceived(object sender, SMSEventArgs e)
         {
-            string ss = "Passcode: ";
-            string[] as1 = e.Message.Split(new string[] { ss }, StringSplitOptions.RemoveEmptyEntries);
+            string[] passcodeParts = e.Message.Split(new string[] { "Passcode: " }, StringSplitOptions.RemoveEmptyEntries);
 
-            string aa = "Password: ";
-            string[] as2 = as1[1].Split(new string[] { aa }, StringSplitOptions.RemoveEmptyEntries);
-            TXT_BusCode.Text = as2[0].Trim();
-            string cc = "safebus";
-            string[] as3 = as2[1].Split(new string[] { cc }, StringSplitOptions.RemoveEmptyEntries);
-            TXT_Password.Text = as3[0].Trim();
+            string[] passwordParts = passcodeParts[1].Split(new string[] { "Password: " }, StringSplitOptions.RemoveEmptyEntries);
+            TXT_BusCode.Text = passwordParts[0].Trim();
+            string[] signatureParts = passwordParts[1].Split(new string[] { "safebus" }, StringSplitOptions.RemoveEmptyEntries);
+            TXT_Password.Text = signatureParts[0].Trim();
         }
         private void TXT_BusCode_Completed(object sender, EventArgs e)
         {
@@ -281,7 +272,7 @@ namespace ObmeVio.Views
                         GlobalEvents.OnSMSReceived -= GlobalEvents_OnSMSReceived;
 
                         ApiServices aps = new ApiServices();
-                        string s = await Task.Run(() => aps.SendTokenToServer(LRes.tkvsbt011001, LRes.tkvsbt011000, vid, token, true, os));
+                        await Task.Run(() => aps.SendTokenToServer(LRes.tkvsbt011001, LRes.tkvsbt011000, vid, token, true, os));
                     }
                     else
                     {

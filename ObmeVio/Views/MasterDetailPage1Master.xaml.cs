@@ -13,7 +13,7 @@ namespace ObmeVio.Views
     public partial class MasterDetailPage1Master : ContentPage
     {
         public ListView ListView;
-        public static ObservableCollection<MasterDetailPage1MenuItem> a;
+        public static ObservableCollection<MasterDetailPage1MenuItem> menuItems;
 
         public MasterDetailPage1Master()
         {
@@ -63,7 +63,7 @@ namespace ObmeVio.Views
             // Titles are looked up with the current culture each time the page appears, which is
             // how a language switch reaches the menu. Ids are not contiguous, and the policy entry
             // uses 99 with no target type.
-            a = new ObservableCollection<MasterDetailPage1MenuItem>(new[]
+            menuItems = new ObservableCollection<MasterDetailPage1MenuItem>(new[]
             {
                 new MasterDetailPage1MenuItem {Id = 0, Title = App.resmgr.GetString("Home",LocalizationExtension.Ci), TargetType=typeof(StudentList), Icon_Image = ImageSource.FromResource("ObmeVio.Images.home_icon.png") },
                 new MasterDetailPage1MenuItem {Id = 1, Title = App.resmgr.GetString("Profile",LocalizationExtension.Ci), TargetType=typeof(Profile_Details), Icon_Image = ImageSource.FromResource("ObmeVio.Images.profile_icon.png") },
@@ -109,7 +109,7 @@ namespace ObmeVio.Views
             public MasterDetailPage1MasterViewModel()
             {
                 // Takes whatever the shared static collection holds when the view model is built.
-                MenuItems = a;
+                MenuItems = menuItems;
             }
             #region INotifyPropertyChanged Implementation
             public event PropertyChangedEventHandler PropertyChanged;

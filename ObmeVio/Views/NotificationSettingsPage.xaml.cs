@@ -213,26 +213,26 @@ namespace ObmeVio.Views
                     // to False so this holds from the start. The minutes go through Byte.Parse, so
                     // a value above 255 or non-numeric text throws and is shown by the catch
                     // below.
-                    NotificationSettings compniData = new NotificationSettings(Switch_PickUp.Checked.Value, Switch_Drop.Checked.Value, Arrival_to_school.Checked.Value, Start_Course.Checked.Value, Start_Course_Drop.Checked.Value, DefaultPickup.Checked.Value, DefaultDrop.Checked.Value, Byte.Parse(numberOfMinutes.Text), Byte.Parse(dropnumberOfMinutes.Text));
-                    compniData.tkvsbt011000 = int.Parse(schoolIdentifier);
-                    compniData.tkvsbt011045 = Father_email;
+                    NotificationSettings settings = new NotificationSettings(Switch_PickUp.Checked.Value, Switch_Drop.Checked.Value, Arrival_to_school.Checked.Value, Start_Course.Checked.Value, Start_Course_Drop.Checked.Value, DefaultPickup.Checked.Value, DefaultDrop.Checked.Value, Byte.Parse(numberOfMinutes.Text), Byte.Parse(dropnumberOfMinutes.Text));
+                    settings.tkvsbt011000 = int.Parse(schoolIdentifier);
+                    settings.tkvsbt011045 = Father_email;
 
-                    var wwwot = await compniData.saveNotficationSettings(compniData);
+                    var result = await settings.saveNotficationSettings(settings);
                     // The server reply must be exactly the string "true". Any other reply is shown
                     // to the user as-is.
-                    if (wwwot == "true")
+                    if (result == "true")
                     {
                         // The device copy is written only after the server accepts, so local
                         // settings never run ahead of the server.
-                        Application.Current.Properties["tkvsbt011039"] = compniData.tkvsbt011039;
-                        Application.Current.Properties["tkvsbt011040"] = compniData.tkvsbt011040;
-                        Application.Current.Properties["tkvsbt011043"] = compniData.tkvsbt011043;
-                        Application.Current.Properties["tkvsbt011048"] = compniData.tkvsbt011048;
-                        Application.Current.Properties["tkvsbt011049"] = compniData.tkvsbt011049;
-                        Application.Current.Properties["tkvsbt011051"] = compniData.tkvsbt011051;
-                        Application.Current.Properties["tkvsbt011052"] = compniData.tkvsbt011052;
-                        Application.Current.Properties["tkvsbt011053"] = compniData.tkvsbt011053;
-                        Application.Current.Properties["tkvsbt011054"] = compniData.tkvsbt011054;
+                        Application.Current.Properties["tkvsbt011039"] = settings.tkvsbt011039;
+                        Application.Current.Properties["tkvsbt011040"] = settings.tkvsbt011040;
+                        Application.Current.Properties["tkvsbt011043"] = settings.tkvsbt011043;
+                        Application.Current.Properties["tkvsbt011048"] = settings.tkvsbt011048;
+                        Application.Current.Properties["tkvsbt011049"] = settings.tkvsbt011049;
+                        Application.Current.Properties["tkvsbt011051"] = settings.tkvsbt011051;
+                        Application.Current.Properties["tkvsbt011052"] = settings.tkvsbt011052;
+                        Application.Current.Properties["tkvsbt011053"] = settings.tkvsbt011053;
+                        Application.Current.Properties["tkvsbt011054"] = settings.tkvsbt011054;
 
                         // The student list is inserted beneath this page and then this page is
                         // popped. This lands on the list whatever pages were below.
@@ -242,7 +242,7 @@ namespace ObmeVio.Views
                     }
                     else
                     {
-                        await DisplayAlert("", wwwot, "OK");
+                        await DisplayAlert("", result, "OK");
                     }
                 }
             }

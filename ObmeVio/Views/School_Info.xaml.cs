@@ -52,15 +52,15 @@ namespace ObmeVio.Views
                     var student = new Student();
                     list = await student.getListOfStudent(App.Current.Properties["EmailAccount"].ToString());
                 }
-                List<Student> mm = new List<Student>();
+                List<Student> schools = new List<Student>();
                 // Keeps the first child for each distinct non-empty tkvsbt006020. Children A and B
                 // with "123" and C with "456" give two cards, A's and C's, and children with an
                 // empty value get no card.
-                foreach (var schoolNumbers in list.Where(x => !String.IsNullOrEmpty(x.tkvsbt006020)).Select(x => x.tkvsbt006020).Distinct())
+                foreach (var schoolNumber in list.Where(x => !String.IsNullOrEmpty(x.tkvsbt006020)).Select(x => x.tkvsbt006020).Distinct())
                 {
-                    mm.Add(list.Where(x => x.tkvsbt006020 == schoolNumbers).FirstOrDefault());
+                    schools.Add(list.Where(x => x.tkvsbt006020 == schoolNumber).FirstOrDefault());
                 }
-                SchoolListView.ItemsSource = mm;               // --- fill SchoolListView by Schools
+                SchoolListView.ItemsSource = schools;               // --- fill SchoolListView by Schools
             }
             catch (Exception)
             {

@@ -70,7 +70,7 @@ namespace ObmeVio.Views
                 Application.Current.Properties["firstAppearance"] = "false";
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    SendNotification();
+                    PollStudentStatuses();
                 });
             }
         }
@@ -259,7 +259,7 @@ namespace ObmeVio.Views
         /// Runs forever: every 20 seconds it refreshes statuses and, if the list is empty, reloads
         /// it.
         /// </summary>
-        async void SendNotification()
+        async void PollStudentStatuses()
         {
 
                 while (true)
@@ -302,7 +302,6 @@ namespace ObmeVio.Views
             WaitingScreenOn();
             try
             {
-                var thisListView = (ListView)sender;
                 Student selectedStudent = (Student)e.Item;
                 // A null or past date blocks the trip map with the non-payment message.
                 if (selectedStudent.tkvsbt011042 == null || (selectedStudent.tkvsbt011042).Value.Date < DateTime.Now.Date)
@@ -326,9 +325,9 @@ namespace ObmeVio.Views
 
                 }
             }
-            catch (Exception bp)
+            catch (Exception ex)
             {
-                await DisplayAlert("Student List", bp.Message, "OK");
+                await DisplayAlert("Student List", ex.Message, "OK");
             }
             WaitingScreenOff();
         }
@@ -342,9 +341,9 @@ namespace ObmeVio.Views
                 await PopupNavigation.Instance.PushAsync(new StudentCodePopup(this));
                 popupIsOpen = true;
             }
-            catch (Exception SD)
+            catch (Exception ex)
             {
-                await DisplayAlert("Nav", SD.Message, "OK");
+                await DisplayAlert("Nav", ex.Message, "OK");
             }
         }
           

@@ -75,7 +75,7 @@ namespace ObmeVio.Views
                 flag = true;
 
                 Device.BeginInvokeOnMainThread(() => {
-                    DrawBusBin();
+                    DrawBusPin();
                 });
             }
         }
@@ -119,7 +119,7 @@ namespace ObmeVio.Views
                     Address = Application.Current.Properties["SchoolAddress1"].ToString(),
                     Id = "School" + SelectedStudent.tkvsbt011000.ToString()
                 };
-                CustomPin BusBinPin = new CustomPin
+                CustomPin BusPin = new CustomPin
                 {
                     Type = PinType.Generic,
                     Position = new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)),
@@ -127,10 +127,10 @@ namespace ObmeVio.Views
                     Id = "Course" + TripData.CourseID.ToString()
                 };
 
-                customMap.CustomPins = new List<CustomPin> { StudPin, SchoolPin, BusBinPin };
+                customMap.CustomPins = new List<CustomPin> { StudPin, SchoolPin, BusPin };
                 customMap.Pins.Add(StudPin);
                 customMap.Pins.Add(SchoolPin);
-                customMap.Pins.Add(BusBinPin);
+                customMap.Pins.Add(BusPin);
 
                 customMap.MoveToRegion(MapSpan.FromCenterAndRadius(
                     new Position(double.Parse(TripData.LastLat, CultureInfo.InvariantCulture), double.Parse(TripData.lastLong, CultureInfo.InvariantCulture)), Distance.FromMeters(300)));
@@ -146,7 +146,7 @@ namespace ObmeVio.Views
             }
             WaitingScreenOff();
         }
-        private async void DrawBusBin()
+        private async void DrawBusPin()
         {
             try
             {
@@ -157,7 +157,7 @@ namespace ObmeVio.Views
                     TripData objTripData = new TripData();
                     TripCurrentData objTripCurrentData = await objTripData.GetCurrentTripLoc(SelectedStudent.tkvsbt011000.ToString(), TripData.CourseID.ToString());
 
-                    CustomPin BusBinPin = new CustomPin
+                    CustomPin BusPin = new CustomPin
                     {
                         Type = PinType.Generic,
                         Position = new Position(double.Parse(objTripCurrentData.LastLat, CultureInfo.InvariantCulture), double.Parse(objTripCurrentData.lastLong, CultureInfo.InvariantCulture)),
@@ -166,15 +166,15 @@ namespace ObmeVio.Views
                     };
 
                     customMap.Pins.RemoveAt(2);
-                    customMap.Pins.Add(BusBinPin);
-                    customMap.CustomPins[2] = BusBinPin;
+                    customMap.Pins.Add(BusPin);
+                    customMap.CustomPins[2] = BusPin;
 
                     UpdateTripTimeInfo(objTripCurrentData.LastLat, objTripCurrentData.lastLong);
                 }
             }
             catch
             {
-                if (flag) DrawBusBin();
+                if (flag) DrawBusPin();
             }
         }
 

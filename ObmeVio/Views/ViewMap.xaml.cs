@@ -81,8 +81,6 @@ namespace ObmeVio.Views
             DynamicPageView.Children.Add(new Trip_details(TripData, SelectedStudent));
             viewmap_stacklayout.IsVisible = true;
 
-            var toRemove = (Trip_details)DynamicPageView.Children.First();
-
             first.TextColor = Color.FromHex("#2377A3");
             first.Opacity = 1;
             second.Opacity = 0.3;
@@ -196,8 +194,7 @@ namespace ObmeVio.Views
                 };
 
 
-                var segmentpoints = await course.GetCourseSegment(SelectedStudent.tkvsbt011000.ToString(), TripData.CourseID.ToString());
-                lstDecodedPoints = segmentpoints;
+                lstDecodedPoints = await course.GetCourseSegment(SelectedStudent.tkvsbt011000.ToString(), TripData.CourseID.ToString());
                 customMap.RouteCoordinates.AddRange(lstDecodedPoints);
 
                 var StudentPin = new CustomPin
@@ -254,7 +251,7 @@ namespace ObmeVio.Views
         {
             studentName.Text = SelectedStudent.tkvsbt011002 + " '" + SelectedStudent.tkvsbt013003 + "'";
             // The map and its pins are built once. Each later appearance only restarts polling,
-            // and flag must be set true again before DrawBusBin runs.
+            // and flag must be set true again before DrawBusPin runs.
             if (_firstAppearance)
             {
                 _firstAppearance = false;
@@ -267,7 +264,7 @@ namespace ObmeVio.Views
                 // Each appearance starts a new loop. If the page reappears within ten seconds of
                 // disappearing, the old loop sees flag true again and keeps running beside the new
                 // one.
-                DrawBusBin();
+                DrawBusPin();
             });
         }
 
@@ -277,7 +274,7 @@ namespace ObmeVio.Views
             flag = false;
         }
 
-        private async void DrawBusBin()
+        private async void DrawBusPin()
         {
          
             try
@@ -290,12 +287,12 @@ namespace ObmeVio.Views
                     // sets; after an exception it starts again while the page shows.
                     await Task.Delay(10000);
 
-                    var tt = DynamicPageView.Children.FirstOrDefault();
+                    var shownPanel = DynamicPageView.Children.FirstOrDefault();
 
                     // Matches on the type name from ToString, so the trip details panel is rebuilt
                     // with fresh data only while it is the one showing; the other panels are left
                     // alone.
-                    if (tt != null && tt.ToString().Contains("Trip_details"))
+                    if (shownPanel != null && shownPanel.ToString().Contains("Trip_details"))
                     {
                         DynamicPageView.Children.Clear();
                         DynamicPageView.Children.Add(new Trip_details(TripData, SelectedStudent));
@@ -330,7 +327,7 @@ namespace ObmeVio.Views
             }
             catch
             {
-                if (flag) DrawBusBin();
+                if (flag) DrawBusPin();
             }
         }
 
@@ -338,10 +335,7 @@ namespace ObmeVio.Views
         {
             try
             {
-                var stTkvsbt011 = SelectedStudent.tkvsbt011008;
-                var sdTkvsbt011 = SelectedStudent.tkvsbt011009;
-
-                var RouteDuratinKM = await TripData.GetRouteDuratinKM(LastLat, lastLong, stTkvsbt011, sdTkvsbt011);
+                var RouteDuratinKM = await TripData.GetRouteDuratinKM(LastLat, lastLong, SelectedStudent.tkvsbt011008, SelectedStudent.tkvsbt011009);
 
                 // The reply is split on '&': part 0 is seconds to arrival, parts 1 and 2 are
                 // joined with a space into the subtitle, and part 3 becomes the page title. Fewer
@@ -449,7 +443,7 @@ namespace ObmeVio.Views
                 {
                     // Each character holds 5 bits offset by 63. Bit 5 (value 32) marks that more
                     // chunks follow.
-                    next5bits = (int)polylinechars[index++] - 63;
+                    next5bits = polylinechars[index++] - 63;
                     sum |= (next5bits & 31) << shifter;
                     shifter += 5;
                 } while (next5bits >= 32 && index < polylinechars.Length);
@@ -467,7 +461,7 @@ namespace ObmeVio.Views
                 shifter = 0;
                 do
                 {
-                    next5bits = (int)polylinechars[index++] - 63;
+                    next5bits = polylinechars[index++] - 63;
                     sum |= (next5bits & 31) << shifter;
                     shifter += 5;
                 } while (next5bits >= 32 && index < polylinechars.Length);
