@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 
 namespace ObmeVio.Views
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MasterDetailPage1Detail : ContentPage
     {
         public MasterDetailPage1Detail()

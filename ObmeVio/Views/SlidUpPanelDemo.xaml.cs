@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace ObmeVio.Views
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SlidUpPanelDemo : ContentPage
     {
         double movementDistance;

@@ -27,10 +27,6 @@ namespace ObmeVio.Views
         }
         public void GetTripDetails()
         {
-            TripData TripDetails = new TripData();
-            string SchoolId = Application.Current.Properties["SchoolID"].ToString();
-            string StudentId = SelectedStudent.tkvsbt011001.ToString();
-
             supervisor_label.Text = App.resmgr.GetString("supervisor", LocalizationExtension.Ci);
             BusNum_label.Text = App.resmgr.GetString("BusNum", LocalizationExtension.Ci);
             Content_label.Text = App.resmgr.GetString("contact", LocalizationExtension.Ci);

@@ -52,8 +52,8 @@ namespace ObmeVio.Views.ServiceLink
             WaitingScreenOn();
 
             string OldServiceURL = Application.Current.Properties["ServiceURL"].ToString();
-            // The entered address is put in place temporarily, since ApiServices presumably reads
-            // it from Properties; it is restored after the test.
+            // The entered address is put in place temporarily, since ApiServices reads it from
+            // Properties; it is restored after the test.
             Application.Current.Properties["ServiceURL"] = TXT_ServiceUrl.Text;
             
             ApiServices apiServices = new ApiServices();
