@@ -224,14 +224,7 @@ namespace ObmeVio.Droid
 
         protected override void OnMapReady(GoogleMap map)
         {
-            try
-            {
-                base.OnMapReady(map);
-            }
-            catch
-            {
-                throw;
-            }
+            base.OnMapReady(map);
 
             // Hooked after the base call, which is where NativeMap becomes available.
             NativeMap.InfoWindowClick += OnInfoWindowClick;

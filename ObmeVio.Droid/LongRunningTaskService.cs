@@ -39,14 +39,11 @@ namespace ObmeVio.Droid
         {
             // Schedules a repeating alarm once the application has been removed from the recent apps list
 
-            // Flags 0 return the broadcast PendingIntent already armed by MainActivity as it is,
-            // keeping its ServiceURL and EmailAccount extras.
             Intent intentVal = new Intent(this, typeof(AlarmReceiver));
-            PendingIntent pendingInt = PendingIntent.GetBroadcast(this, 0, intentVal, 0);
 
             var alarmMgr = GetSystemService(AlarmService).JavaCast<AlarmManager>();
-            // Same context, request code 0 and intent as the line above, so this yields a
-            // broadcast PendingIntent that matches the one above. With ElapsedRealtimeWakeup the
+            // Flags 0 return the broadcast PendingIntent already armed by MainActivity as it is,
+            // keeping its ServiceURL and EmailAccount extras. With ElapsedRealtimeWakeup the
             // first alarm is 14400 ms (14.4 s) from now on the since-boot clock, and the interval
             // is 14400 ms.
             PendingIntent pendingIntent = PendingIntent.GetBroadcast(this, 0, intentVal, 0);

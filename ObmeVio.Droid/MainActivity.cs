@@ -157,7 +157,7 @@ namespace ObmeVio.Droid
 
         void RequestSMSPermission()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (ContextCompat.CheckSelfPermission(this, permissionS) != Permission.Granted)
                 {
@@ -182,7 +182,7 @@ namespace ObmeVio.Droid
 
         void RequestGeoPermission()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (ContextCompat.CheckSelfPermission(this, permission) != Permission.Granted)
                 {
@@ -207,7 +207,7 @@ namespace ObmeVio.Droid
 
         void RequestAccountsManagerPermission()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (ContextCompat.CheckSelfPermission(this, permissionAM[2]) != Permission.Granted
                     || ContextCompat.CheckSelfPermission(this, permissionAM[4]) != Permission.Granted)

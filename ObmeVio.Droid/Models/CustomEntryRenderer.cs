@@ -6,7 +6,6 @@
  */
 using System;
 using Android.Content;
-using Android.Graphics.Drawables;
 using Android.Runtime;
 using ObmeVio.Droid.Models;
 using Xamarin.Forms;
@@ -29,8 +28,6 @@ namespace ObmeVio.Droid.Models
             // Control is null until the native view is created, so all styling waits for it.
             if (Control != null)
             {
-                var gd = new GradientDrawable();
-               
                 // UnderLine color remove
                 Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
 

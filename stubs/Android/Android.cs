@@ -333,11 +333,6 @@ namespace Android.Graphics
     }
 }
 
-namespace Android.Graphics.Drawables
-{
-    public class GradientDrawable : Java.Lang.Object { }
-}
-
 namespace Android.Content.Res
 {
     public class ColorStateList : Java.Lang.Object
